@@ -16,12 +16,12 @@ namespace BackupRestore
     public partial class Backup : Form
     {
         #region "DllImport"
-        [DllImport("kernel32.dll", EntryPoint = "GetPrivateProfileString", CharSet = CharSet.Auto)]
+        [DllImport("kernel32.dll", EntryPoint = "GetPrivateProfileString", CharSet = CharSet.Unicode)]
         static extern int GetPrivateProfileString(
             string lpApplicationName, string lpKeyName, string lpDefault,
             string lpReturnedString, int nSize, string lpFileName);
 
-        [DllImport("kernel32.dll", EntryPoint = "WritePrivateProfileString", CharSet = CharSet.Auto)]
+        [DllImport("kernel32.dll", EntryPoint = "WritePrivateProfileString", CharSet = CharSet.Unicode)]
         private static extern int WritePrivateProfileString(string lpApplicationName, string lpKeyName,
             string lpString, string lpFileName);
 
@@ -711,7 +711,7 @@ namespace BackupRestore
                     }
                     string src = sPathDB + "\\DB_LOG.MDB";
                     Object[] oPara = new Object[2];
-                    object objJet = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
+                    object objJet = Microsoft.VisualBasic.Interaction.CreateObject("JRO.JetEngine");
                     oPara[0] = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + src + ";Jet OLEDB:Engine Type=5;Jet OLEDB:Database Password=<DB_PASSWORD>;";
                     oPara[1] = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + dest + ";Jet OLEDB:Engine Type=5;Jet OLEDB:Database Password=<DB_PASSWORD>";
                     // JRO's CompactDatabase writes a compacted copy to the second connection

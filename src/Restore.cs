@@ -66,10 +66,10 @@ namespace BackupRestore
         private delegate void DisplayCountDelegate(string msg);
 
         // Importazione per la lettura/scrittura del file INI
-        [DllImport("kernel32.dll", EntryPoint = "GetPrivateProfileString", CharSet = CharSet.Auto)]
+        [DllImport("kernel32.dll", EntryPoint = "GetPrivateProfileString", CharSet = CharSet.Unicode)]
         private static extern int GetPrivateProfileString(string lpApplicationName, string lpKeyName, string lpDefault, string lpReturnedString, int nSize, string lpFileName);
 
-        [DllImport("kernel32.dll", EntryPoint = "WritePrivateProfileString", CharSet = CharSet.Auto)]
+        [DllImport("kernel32.dll", EntryPoint = "WritePrivateProfileString", CharSet = CharSet.Unicode)]
         private static extern int WritePrivateProfileString(string lpApplicationName, string lpKeyName, string lpString, string lpFileName);
 
         // Evento click pulsante start
@@ -579,7 +579,7 @@ namespace BackupRestore
                         // File BBLogger di configurazione
                         if (chkRestoreConfigurazione.Checked)
                         {
-                            if (!ze.FileName.Equals("DB_LOG.MDB", StringComparison.CurrentCultureIgnoreCase) && !ze.FileName.Equals("LoTWchk.txt", StringComparison.CurrentCultureIgnoreCase) && !ze.FileName.Equals("eQSLchk.txt", StringComparison.CurrentCultureIgnoreCase) && !ze.FileName.Equals("MyManager.mdb", StringComparison.CurrentCultureIgnoreCase))
+                            if (!ze.FileName.Equals("DB_LOG.MDB", StringComparison.CurrentCultureIgnoreCase) && !ze.FileName.Equals("LoTWchk.txt", StringComparison.CurrentCultureIgnoreCase) && !ze.FileName.Equals("eQSLchk.txt", StringComparison.CurrentCultureIgnoreCase) && !ze.FileName.Equals("FilesDataBase/MyManager.mdb", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 // Both separator styles are tested because archive entry names may
                                 // use either one. StartsWith here uses the current culture and is
@@ -720,9 +720,9 @@ namespace BackupRestore
             // a sibling such as C:\BBX from passing as inside C:\BB. For example, base C:\BB
             // becomes C:\BB\, and the entry ..\x.ini resolves to C:\x.ini, which is rejected.
             string basePath = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder);
-            if (!basePath.EndsWith("\\"))
+            if (!basePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                basePath = basePath + "\\";
+                basePath = basePath + Path.DirectorySeparatorChar;
             }
             string fullPath = Path.GetFullPath(Path.Combine(basePath, fileName));
             // The comparison ignores case, as Windows paths do. An entry that climbs out with ".."
