@@ -9,7 +9,6 @@ namespace BackupRestore
         [STAThread]
         static void Main(string[] args)
         {
-            Application.EnableVisualStyles();
             if (args[0] == "Restore")
             {
                 Application.Run(new Restore(args[1], args[2], args[3], args[4], args[5]));
