@@ -73,11 +73,12 @@ static char *file_path(const WCHAR *name)
     return path;
 }
 
-/* The whole file, NUL-terminated; NULL when it can't be read */
+/* The whole file, NUL-terminated; empty when it can't be read */
 static char *read_file(const char *path, size_t *len)
 {
     FILE *f = fopen(path, "rb");
-    if (!f) return NULL;
+    *len = 0;
+    if (!f) return calloc(1, 1);
     fseek(f, 0, SEEK_END);
     long size = ftell(f);
     fseek(f, 0, SEEK_SET);
@@ -145,10 +146,9 @@ uint32_t GetPrivateProfileStringW(const WCHAR *lpAppName, const WCHAR *lpKeyName
                                   WCHAR *lpReturnedString, uint32_t nSize, const WCHAR *lpFileName)
 {
     char *path = file_path(lpFileName), *app = to_utf8(lpAppName), *key = to_utf8(lpKeyName);
-    size_t len = 0;
+    size_t len;
     char *buf = read_file(path, &len);
-    struct place r = { -1, -1, -1, -1, -1 };
-    if (buf) r = find(buf, len, app, key);
+    struct place r = find(buf, len, app, key);
     uint32_t n;
     if (r.value >= 0) {
         n = copy_utf16(buf + r.value, buf + r.value_end, lpReturnedString, nSize);
@@ -169,30 +169,19 @@ int WritePrivateProfileStringW(const WCHAR *lpAppName, const WCHAR *lpKeyName, c
 {
     char *path = file_path(lpFileName), *app = to_utf8(lpAppName), *key = to_utf8(lpKeyName);
     char *value = to_utf8(lpString);
-    size_t len = 0;
+    size_t len;
     char *buf = read_file(path, &len);
-    if (!buf) buf = calloc(1, 1);
     struct place r = find(buf, len, app, key);
-    /* The text before and after the new line, and what goes between */
-    size_t head, tail;
-    const char *sep = "", *section = "";
-    if (r.line >= 0) {
-        head = r.line;
-        tail = r.next;
-    } else if (r.insert >= 0) {
-        head = tail = r.insert;
-        if (head > 0 && buf[head - 1] != '\n') sep = "\r\n";
-    } else {
-        head = tail = len;
-        if (len > 0 && buf[len - 1] != '\n') sep = "\r\n";
-        section = app;
-    }
+    /* The new line replaces the key's line, ends its section, or ends the file in a new section */
+    size_t head = r.line >= 0 ? r.line : r.insert >= 0 ? r.insert : len;
+    size_t tail = r.line >= 0 ? r.next : head;
+    const char *sep = head > 0 && buf[head - 1] != '\n' ? "\r\n" : "";
     int ok = 0;
     FILE *f = fopen(path, "wb");
     if (f) {
         fwrite(buf, 1, head, f);
         fputs(sep, f);
-        if (*section) fprintf(f, "[%s]\r\n", section);
+        if (r.insert < 0) fprintf(f, "[%s]\r\n", app);
         fprintf(f, "%s=%s\r\n", key, value);
         fwrite(buf + tail, 1, len - tail, f);
         ok = fclose(f) == 0;
