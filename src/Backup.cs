@@ -57,7 +57,7 @@ namespace BackupRestore
         {
             try
             {
-                if(!Directory.Exists(txtPath.Text))
+                if(!String.IsNullOrWhiteSpace(txtPath.Text) && !Directory.Exists(txtPath.Text))
                 {
                     Directory.CreateDirectory(txtPath.Text);
                 }
@@ -93,9 +93,9 @@ namespace BackupRestore
                     MessageBox.Show(Localizza("Backup6"), "BBLogger", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                // Besides the program folder, the parent of the database folder is rejected as a
+                // Besides the program folder, the database folder and its parent are rejected as a
                 // destination.
-                if (Directory.GetParent(sPathDB).ToString().Equals(sDestinazione, StringComparison.CurrentCultureIgnoreCase))
+                if (sPathDB.Equals(sDestinazione, StringComparison.CurrentCultureIgnoreCase) || Directory.GetParent(sPathDB).ToString().Equals(sDestinazione, StringComparison.CurrentCultureIgnoreCase))
                 {
                     MessageBox.Show(Localizza("Backup6"), "BBLogger", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;

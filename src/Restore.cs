@@ -96,9 +96,12 @@ namespace BackupRestore
             // The chosen folder is treated as a parent: the DB always goes to its FilesDataBase
             // subfolder, whatever the folder browser returned.
             sPathDB = txtPathDB.Text + "\\FilesDataBase";
-            // This replaces the QslImagePath read from the INI in the constructor. The images then
-            // follow the chosen folder.
-            sPathQSLImage = txtPathDB.Text + "\\QslImage";
+            // When the images are restored, this replaces the QslImagePath read from the INI in the
+            // constructor. The images then follow the chosen folder.
+            if (optQslImage.Checked)
+            {
+                sPathQSLImage = txtPathDB.Text + "\\QslImage";
+            }
 
             // Start and Cancel are disabled, so a second restore cannot begin and the form can
             // only be closed from its frame.
@@ -688,6 +691,7 @@ namespace BackupRestore
             catch (Exception ex)
             {
                 timer1.Stop();
+                flagElabora = false;
                 // After an error the buttons come back through the UI thread, so the user can
                 // retry or leave.
                 label1.Invoke(new DisplayCountDelegate(Visualizza), "Error: " + ex.Message);

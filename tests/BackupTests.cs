@@ -54,11 +54,12 @@ namespace BackupRestore.Tests
             var cases = new[]
             {
                 new { Folder = site.Program, File = "BB_1.zip", Message = refused },
+                new { Folder = site.Data, File = "BB_1.zip", Message = refused },
                 new { Folder = Path.Combine(site.Root, "data"), File = "BB_1.zip", Message = refused },
                 new { Folder = Path.Combine(site.Root, "other"), File = "BB_1.zip", Message = refused },
                 new { Folder = site.Backups, File = "a:b.zip", Message = "The backup file name is not valid" },
                 new { Folder = site.Backups, File = " ", Message = "Enter the backup file name" },
-                new { Folder = "", File = "BB_1.zip", Message = (string)null },
+                new { Folder = " ", File = "BB_1.zip", Message = "Select or enter the backup folder" },
             };
             foreach (var c in cases)
             {
@@ -66,8 +67,7 @@ namespace BackupRestore.Tests
                 Ui.Get<TextBox>(form, "txtPath").Text = c.Folder;
                 Ui.Get<TextBox>(form, "txtBackupFile").Text = c.File;
                 var boxes = Ui.Run(form, () => Ui.Click(form, "btnStart"), 0);
-                Assert.Single(boxes);
-                Assert.Equal(c.Message ?? boxes[0], boxes[0]);
+                Assert.Equal(new[] { c.Message }, boxes);
                 Assert.True(Ui.Get<Button>(form, "btnStart").Enabled);
                 form.Dispose();
             }
