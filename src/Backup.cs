@@ -487,103 +487,103 @@ namespace BackupRestore
                 Thread.Sleep(500);
                 // Loose copies of the database and each settings file are left beside the zip as
                 // well. Each existing copy is deleted first, then overwritten.
-                string statoEQSLLOTW = sDestinazione + "\\DB_LOG.MDB";
-                string statoEQSLLOTWsource = sPathDB + "\\DB_LOG.MDB";
-                if (File.Exists(statoEQSLLOTWsource))
+                string fileDestinazione = sDestinazione + "\\DB_LOG.MDB";
+                string fileSorgente = sPathDB + "\\DB_LOG.MDB";
+                if (File.Exists(fileSorgente))
                 {
-                    if (File.Exists(statoEQSLLOTW))
+                    if (File.Exists(fileDestinazione))
                     {
-                        File.Delete(statoEQSLLOTW);
+                        File.Delete(fileDestinazione);
                     }
-                    File.Copy(statoEQSLLOTWsource, statoEQSLLOTW, true);
+                    File.Copy(fileSorgente, fileDestinazione, true);
                 }
                 // Faccio un copia del file di incializzazione di BBlogger
-                statoEQSLLOTWsource = sPathBB + "\\BBLconfig.ini";
-                statoEQSLLOTW = sDestinazione + "\\BBLconfig.ini";
-                if (File.Exists(statoEQSLLOTWsource))
+                fileSorgente = sPathBB + "\\BBLconfig.ini";
+                fileDestinazione = sDestinazione + "\\BBLconfig.ini";
+                if (File.Exists(fileSorgente))
                 {
-                    if (File.Exists(statoEQSLLOTW))
+                    if (File.Exists(fileDestinazione))
                     {
-                        File.Delete(statoEQSLLOTW);
+                        File.Delete(fileDestinazione);
                     }
-                    File.Copy(statoEQSLLOTWsource, statoEQSLLOTW, true);
+                    File.Copy(fileSorgente, fileDestinazione, true);
                 }
                 // Faccio un copia del file di incializzazione di BBTerm
-                statoEQSLLOTWsource = sPathBB + "\\BBTermconfig.ini";
-                statoEQSLLOTW = sDestinazione + "\\BBTermconfig.ini";
-                if (File.Exists(statoEQSLLOTWsource))
+                fileSorgente = sPathBB + "\\BBTermconfig.ini";
+                fileDestinazione = sDestinazione + "\\BBTermconfig.ini";
+                if (File.Exists(fileSorgente))
                 {
-                    if (File.Exists(statoEQSLLOTW))
+                    if (File.Exists(fileDestinazione))
                     {
-                        File.Delete(statoEQSLLOTW);
+                        File.Delete(fileDestinazione);
                     }
-                    File.Copy(statoEQSLLOTWsource, statoEQSLLOTW, true);
+                    File.Copy(fileSorgente, fileDestinazione, true);
                 }
                 // Faccio un copia del file di incializzazione si QARTest
-                statoEQSLLOTWsource = sPathBB + "\\QARTestInterface.ini";
-                statoEQSLLOTW = sDestinazione + "\\QARTestInterface.ini";
-                if (File.Exists(statoEQSLLOTWsource))
+                fileSorgente = sPathBB + "\\QARTestInterface.ini";
+                fileDestinazione = sDestinazione + "\\QARTestInterface.ini";
+                if (File.Exists(fileSorgente))
                 {
-                    if (File.Exists(statoEQSLLOTW))
+                    if (File.Exists(fileDestinazione))
                     {
-                        File.Delete(statoEQSLLOTW);
+                        File.Delete(fileDestinazione);
                     }
-                    File.Copy(statoEQSLLOTWsource, statoEQSLLOTW, true);
+                    File.Copy(fileSorgente, fileDestinazione, true);
                 }
                 // Faccio un copia del file di satlist.txt
-                statoEQSLLOTWsource = sPathBB + "\\satlist.txt";
-                statoEQSLLOTW = sDestinazione + "\\satlist.txt";
-                if (File.Exists(statoEQSLLOTWsource))
+                fileSorgente = sPathBB + "\\satlist.txt";
+                fileDestinazione = sDestinazione + "\\satlist.txt";
+                if (File.Exists(fileSorgente))
                 {
-                    if (File.Exists(statoEQSLLOTW))
+                    if (File.Exists(fileDestinazione))
                     {
-                        File.Delete(statoEQSLLOTW);
+                        File.Delete(fileDestinazione);
                     }
-                    File.Copy(statoEQSLLOTWsource, statoEQSLLOTW, true);
+                    File.Copy(fileSorgente, fileDestinazione, true);
                 }
                 // Faccio un copia del file di FilterFrMode.xml
-                statoEQSLLOTWsource = sPathBB + "\\FilterFrMode.xml";
-                statoEQSLLOTW = sDestinazione + "\\FilterFrMode.xml";
-                if (File.Exists(statoEQSLLOTWsource))
+                fileSorgente = sPathBB + "\\FilterFrMode.xml";
+                fileDestinazione = sDestinazione + "\\FilterFrMode.xml";
+                if (File.Exists(fileSorgente))
                 {
-                    if (File.Exists(statoEQSLLOTW))
+                    if (File.Exists(fileDestinazione))
                     {
-                        File.Delete(statoEQSLLOTW);
+                        File.Delete(fileDestinazione);
                     }
-                    File.Copy(statoEQSLLOTWsource, statoEQSLLOTW, true);
+                    File.Copy(fileSorgente, fileDestinazione, true);
                 }
                 // Faccio un copia del file di adif_mode.lst
-                statoEQSLLOTWsource = sPathBB + "\\adif_mode.lst";
-                statoEQSLLOTW = sDestinazione + "\\adif_mode.lst";
-                if (File.Exists(statoEQSLLOTWsource))
+                fileSorgente = sPathBB + "\\adif_mode.lst";
+                fileDestinazione = sDestinazione + "\\adif_mode.lst";
+                if (File.Exists(fileSorgente))
                 {
-                    if (File.Exists(statoEQSLLOTW))
+                    if (File.Exists(fileDestinazione))
                     {
-                        File.Delete(statoEQSLLOTW);
+                        File.Delete(fileDestinazione);
                     }
-                    File.Copy(statoEQSLLOTWsource, statoEQSLLOTW, true);
+                    File.Copy(fileSorgente, fileDestinazione, true);
                 }
                 // Faccio un copia del file di conferme LoTW
-                statoEQSLLOTW = sDestinazione + "\\LoTWchk.txt";
-                statoEQSLLOTWsource = sPathDB + "\\LoTWchk.txt";
-                if (File.Exists(statoEQSLLOTWsource))
+                fileDestinazione = sDestinazione + "\\LoTWchk.txt";
+                fileSorgente = sPathDB + "\\LoTWchk.txt";
+                if (File.Exists(fileSorgente))
                 {
-                    if (File.Exists(statoEQSLLOTW))
+                    if (File.Exists(fileDestinazione))
                     {
-                        File.Delete(statoEQSLLOTW);
+                        File.Delete(fileDestinazione);
                     }
-                    File.Copy(statoEQSLLOTWsource, statoEQSLLOTW, true);
+                    File.Copy(fileSorgente, fileDestinazione, true);
                 }
                 // Faccio un copia del file di conferme eQSL
-                statoEQSLLOTW = sDestinazione + "\\eQSLchk.txt";
-                statoEQSLLOTWsource = sPathDB + "\\eQSLchk.txt";
-                if (File.Exists(statoEQSLLOTWsource))
+                fileDestinazione = sDestinazione + "\\eQSLchk.txt";
+                fileSorgente = sPathDB + "\\eQSLchk.txt";
+                if (File.Exists(fileSorgente))
                 {
-                    if (File.Exists(statoEQSLLOTW))
+                    if (File.Exists(fileDestinazione))
                     {
-                        File.Delete(statoEQSLLOTW);
+                        File.Delete(fileDestinazione);
                     }
-                    File.Copy(statoEQSLLOTWsource, statoEQSLLOTW, true);
+                    File.Copy(fileSorgente, fileDestinazione, true);
                 }
                 string stringaAppoggio = sPathDB + "\\DB_LOG.MDB";
                 string destinazioneFileBackup = sDestinazione + "\\" + sFileBackup;
