@@ -335,19 +335,10 @@ namespace BackupRestore
         /// </summary>
         public void ScriviFileIniBBlogger(string LpAppName, string LpKeyName, string Value)
         {
-            String sAppName = LpAppName;
-            String sKeyName = LpKeyName;
-            String lpString = Value;
-            string sHome = "";
-            string sDefaultFile = "";
-            string NomeFile = "";
-
             try
             {
-                sHome = sPathBB;
-                NomeFile = "BBLconfig.ini";
-                sDefaultFile = sHome + "\\" + NomeFile;
-                WritePrivateProfileString(sAppName, sKeyName, lpString, sDefaultFile);
+                string sDefaultFile = sPathBB + "\\BBLconfig.ini";
+                WritePrivateProfileString(LpAppName, LpKeyName, Value, sDefaultFile);
             }
             catch
             {
@@ -694,9 +685,7 @@ namespace BackupRestore
                     if (Directory.Exists(sPathQSLImage))
                     {
                         labelPath.Invoke(new DisplayCountDelegate(Visualizza), Localizza("Backup17"));
-                        string srcPath = sPathQSLImage;
-                        string Path2 = sDestinazione + "\\QslImage";
-                        CopyFilesRecursively(srcPath, Path2, "*.*");
+                        CopyFilesRecursively(sPathQSLImage, sDestinazione + "\\QslImage", "*.*");
                     }
                 }
                 // Optimize database
@@ -755,8 +744,8 @@ namespace BackupRestore
                     {
                         string startingName = sFileBackup.Substring(0, index + 1);
                         var listOfFile = Directory.GetFiles(sDestinazione, "*.zip")
-                                                .Where(file => System.IO.Path.GetFileNameWithoutExtension(file).StartsWith(startingName) && file.Contains('_'))
-                                                .OrderByDescending(file => System.IO.File.GetLastWriteTime(file)) // La data di create potrebbe essere errata se i files sono stati trasferiti, bisogna usare
+                                                .Where(file => Path.GetFileNameWithoutExtension(file).StartsWith(startingName) && file.Contains('_'))
+                                                .OrderByDescending(file => File.GetLastWriteTime(file)) // La data di create potrebbe essere errata se i files sono stati trasferiti, bisogna usare
                                                 .ToList();                                                        // solo e solo la data di modifica, perciò LastWriteTime e non CreationTime
                         // The zip just saved has the newest write time, so it sits at index 0 and
                         // is always among the K kept.

@@ -491,8 +491,6 @@ namespace BackupRestore
                 label1.Invoke(new DisplayCountDelegate(Visualizza), Localizza("Restore3"));
                 Thread.Sleep(500);
 
-                string sFileInput = sFileBackup;
-
                 // Se non esiste il percorso di destinazione del DB lo creo
                 if (!Directory.Exists(sPathDB))
                 {
@@ -512,7 +510,7 @@ namespace BackupRestore
                 }
 
                 // Decompressione dal file selezionato
-                using (var zf = ZipFile.Read(sFileInput))
+                using (var zf = ZipFile.Read(sFileBackup))
                 {
                     foreach (ZipEntry ze in zf)
                     {
@@ -522,10 +520,10 @@ namespace BackupRestore
                             if (chkRestoreDB.Checked)
                             {
                                 // Cancello l'eventuale file temporaneo del database
-                                string destinationFileName = System.IO.Path.Combine(sPathDB.TrimEnd('\\'), "DB_LOG.MDB.tmp");
-                                if (System.IO.File.Exists(destinationFileName))
+                                string destinationFileName = Path.Combine(sPathDB.TrimEnd('\\'), "DB_LOG.MDB.tmp");
+                                if (File.Exists(destinationFileName))
                                 {
-                                    System.IO.File.Delete(destinationFileName);
+                                    File.Delete(destinationFileName);
                                 }
                                 ze.Extract(sPathDB, ExtractExistingFileAction.OverwriteSilently);
                             }
@@ -537,10 +535,10 @@ namespace BackupRestore
                             if (chkRestoreDB.Checked)
                             {
                                 // Cancello il file
-                                string destinationFileName = System.IO.Path.Combine(sPathDB.TrimEnd('\\'), "LoTWchk.txt");
-                                if (System.IO.File.Exists(destinationFileName))
+                                string destinationFileName = Path.Combine(sPathDB.TrimEnd('\\'), "LoTWchk.txt");
+                                if (File.Exists(destinationFileName))
                                 {
-                                    System.IO.File.Delete(destinationFileName);
+                                    File.Delete(destinationFileName);
                                 }
                                 ze.Extract(sPathDB, ExtractExistingFileAction.OverwriteSilently);
                             }
@@ -552,10 +550,10 @@ namespace BackupRestore
                             if (chkRestoreDB.Checked)
                             {
                                 // Cancello il file
-                                string destinationFileName = System.IO.Path.Combine(sPathDB.TrimEnd('\\'), "eQSLchk.txt");
-                                if (System.IO.File.Exists(destinationFileName))
+                                string destinationFileName = Path.Combine(sPathDB.TrimEnd('\\'), "eQSLchk.txt");
+                                if (File.Exists(destinationFileName))
                                 {
-                                    System.IO.File.Delete(destinationFileName);
+                                    File.Delete(destinationFileName);
                                 }
                                 ze.Extract(sPathDB, ExtractExistingFileAction.OverwriteSilently);
                             }
@@ -567,10 +565,10 @@ namespace BackupRestore
                             if (chkRestoreMyManager.Checked)
                             {
                                 // Cancello il database
-                                string destinationFileName = System.IO.Path.Combine(sPathBB.TrimEnd('\\') + @"\" + "FilesDataBase", "MyManager.mdb");
-                                if (System.IO.File.Exists(destinationFileName))
+                                string destinationFileName = Path.Combine(sPathBB.TrimEnd('\\') + @"\FilesDataBase", "MyManager.mdb");
+                                if (File.Exists(destinationFileName))
                                 {
-                                    System.IO.File.Delete(destinationFileName);
+                                    File.Delete(destinationFileName);
                                 }
                                 // The entry carries its FilesDataBase/ prefix, so extracting under
                                 // sPathBB puts it in the program's own FilesDataBase, not in the
@@ -590,10 +588,10 @@ namespace BackupRestore
                                 if (!ze.FileName.StartsWith("FilesAward/") && !ze.FileName.StartsWith("FilesAward\\") && !ze.FileName.StartsWith("MyAward/") && !ze.FileName.StartsWith("MyAward\\") && IsInsideFolder(sPathBB, ze.FileName))
                                 {
                                     // Cancello il file
-                                    string destinationFileName = System.IO.Path.Combine(sPathBB.TrimEnd('\\'), ze.FileName);
-                                    if (System.IO.File.Exists(destinationFileName))
+                                    string destinationFileName = Path.Combine(sPathBB.TrimEnd('\\'), ze.FileName);
+                                    if (File.Exists(destinationFileName))
                                     {
-                                        System.IO.File.Delete(destinationFileName);
+                                        File.Delete(destinationFileName);
                                     }
                                     ze.Extract(sPathBB, ExtractExistingFileAction.OverwriteSilently);
                                 }
@@ -606,10 +604,10 @@ namespace BackupRestore
                             if ((ze.FileName.StartsWith("FilesAward/") || ze.FileName.StartsWith("FilesAward\\") || ze.FileName.StartsWith("MyAward/") || ze.FileName.StartsWith("MyAward\\")) && IsInsideFolder(sPathBB, ze.FileName))
                             {
                                 // Cancello il file
-                                string destinationFileName = System.IO.Path.Combine(sPathBB.TrimEnd('\\'), ze.FileName);
-                                if (System.IO.File.Exists(destinationFileName))
+                                string destinationFileName = Path.Combine(sPathBB.TrimEnd('\\'), ze.FileName);
+                                if (File.Exists(destinationFileName))
                                 {
-                                    System.IO.File.Delete(destinationFileName);
+                                    File.Delete(destinationFileName);
                                 }
                                 ze.Extract(sPathBB, ExtractExistingFileAction.OverwriteSilently);
                             }
