@@ -316,13 +316,13 @@ namespace BackupRestore
                 // The 65535-character buffer caps the value read. GetPrivateProfileString returns
                 // the count of characters copied without the terminator, and 0 means the key is
                 // missing or empty.
-                String p = new String('\0', 65535);
+                String sBuffer = new String('\0', 65535);
                 string sDefaultFile = sPathBB + "\\BBLconfig.ini";
-                int nsize = GetPrivateProfileString(LpAppName, LpKeyName, "", p,
-                p.Length, sDefaultFile);
+                int nsize = GetPrivateProfileString(LpAppName, LpKeyName, "", sBuffer,
+                sBuffer.Length, sDefaultFile);
                 if (nsize > 0)
                 {
-                    ret = p.Substring(0, nsize);
+                    ret = sBuffer.Substring(0, nsize);
                 }
             }
             catch { };

@@ -12,13 +12,12 @@ namespace BackupRestore
 {
     public class Restore : Form
     {
-        // Enum
+        /// <summary>
+        /// The numbers are what the INI Language key stores. Renumbering would change the
+        /// language read from existing settings.
+        /// </summary>
         internal enum Lingua
         {
-            /// <summary>
-            /// The numbers are what the INI Language key stores. Renumbering would change the
-            /// language read from existing settings.
-            /// </summary>
             ITALIANO = 0,
             ENGLISH = 1,
             ESPAÑOL = 2,
@@ -350,12 +349,12 @@ namespace BackupRestore
             {
                 // The buffer holds up to 65535 characters. The API returns how many it copied, and
                 // a result of 0 (missing or empty key) gives an empty string.
-                string sDummy = new string('\0', 65535);
+                string sBuffer = new string('\0', 65535);
                 string filePath = sPathBB + "\\BBLconfig.ini";
-                int iLen = GetPrivateProfileString(LpAppName, LpKeyName, "", sDummy, sDummy.Length, filePath);
+                int iLen = GetPrivateProfileString(LpAppName, LpKeyName, "", sBuffer, sBuffer.Length, filePath);
                 if (iLen > 0)
                 {
-                    sRetVal = sDummy.Substring(0, iLen);
+                    sRetVal = sBuffer.Substring(0, iLen);
                 }
             }
             catch
